@@ -54,10 +54,10 @@ namespace DeleteDontCommitSample
                 SinglePK singleAfterFlush = context.SinglePKs.FirstOrDefault(x => x.Id == single.Id);
                 // Filters on Id only, so the same query shape that removed the single-key row is
                 // applied to the composite type.
-                CompositePK singleCompositeAfterFlush = context.CompositePKs.FirstOrDefault(x => x.Id == single.Id); // it is gone, as expected
+                CompositePK singleCompositeAfterFlush = context.CompositePKs.FirstOrDefault(x => x.Id == composite.Id); // it is gone, as expected
                 CompositePK compositeAfterFlush = context.CompositePKs.FirstOrDefault(x => x.Id == composite.Id && x.Location == composite.Location); // it is still there.
                 		
-				Debug.Assert(singleToDelete != null);
+				Debug.Assert(singleAfterFlush == null);
 				Debug.Assert(singleCompositeAfterFlush == null);
 				Debug.Assert(compositeAfterFlush != null);
 		    }
