@@ -6,16 +6,9 @@ using Telerik.OpenAccess.Metadata.Fluent;
 using Telerik.OpenAccess.Metadata.Fluent.Advanced;
 using Telerik.OpenAccess.FluentAPI.Meta;
 using Telerik.OpenAccess.Query;
-
-
-
-
-using System;
 using System.ComponentModel;
-using Telerik.OpenAccess;
 using Telerik.OpenAccess.SPI;
 using Telerik.OpenAccess.SPI.dataobjects;
-using Telerik.OpenAccess.Data.Common;
 using Telerik.OpenAccess.RT;
 using Telerik.OpenAccess.Exceptions;
 

@@ -7,17 +7,6 @@ using Telerik.OpenAccess.Metadata.Fluent.Advanced;
 using Telerik.OpenAccess.FluentAPI.Meta;
 using Telerik.OpenAccess.Query;
 
-
-
-
-using System.Linq;
-using Telerik.OpenAccess;
-using Telerik.OpenAccess.Metadata;
-using Telerik.OpenAccess.Metadata.Fluent;
-using Telerik.OpenAccess.Metadata.Fluent.Advanced;
-using Telerik.OpenAccess.FluentAPI.Meta;
-using Telerik.OpenAccess.Query;
-
 namespace DeleteDontCommitSample
 {
   /// <summary>
