@@ -43,8 +43,8 @@ namespace DeleteDontCommitSample
                 var singleToDelete = context.SinglePKs.FirstOrDefault(x => x.Id == single.Id);
                 context.Delete(singleToDelete);
 
-                var compositeToPK = context.CompositePKs.FirstOrDefault(x => x.Id == composite.Id && x.Location == composite.Location);
-                context.Delete(compositeToPK);
+                var compositeToDelete = context.CompositePKs.FirstOrDefault(x => x.Id == composite.Id && x.Location == composite.Location);
+                context.Delete(compositeToDelete);
 
                 // Sends the deletes to the database inside the open transaction; nothing is
                 // committed, and disposing the context without SaveChanges leaves both rows in
