@@ -259,7 +259,7 @@ namespace DeleteDontCommitSample
     static CompositePK()
     {      
       OpenAccessEnhancedSlotCount = 2;
-      PersistentClassesRegistry.RegistryFieldInfo[] fields = new PersistentClassesRegistry.RegistryFieldInfo[2];
+      PersistentClassesRegistry.RegistryFieldInfo[] fields = new PersistentClassesRegistry.RegistryFieldInfo[OpenAccessEnhancedSlotCount];
       // The field name strings must match the private fields exactly, or GetField returns null and
       // registration gets no field.
       fields[0] = new PersistentClassesRegistry.RegistryFieldInfo(typeof(CompositePK).GetField("_id", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic), true, false, false, "Id");
@@ -277,7 +277,7 @@ namespace DeleteDontCommitSample
     public static int OpenAccessEnhancedGetManagedFieldCount()
     {
       // With no base type the inherited count stays 0, so this returns 2.
-      return OpenAccessEnhancedInheritedFieldCount + 2;
+      return OpenAccessEnhancedInheritedFieldCount + OpenAccessEnhancedSlotCount;
     }
 
     [EditorBrowsable(EditorBrowsableState.Never)]
